@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace AppToolset
+{
+    public partial class App : Application
+    {
+    }
+}
