@@ -61,15 +61,18 @@ namespace AppToolset
             process.Start();
 
             StreamReader readStream = process.StandardOutput;
-            // Waits at most 20 seconds. If the script is still running then, configJson stays
-            // empty, and deserializing an empty string leaves config null.
+            // Waits at most 20 seconds. If the script is still running then, it is killed and
+            // configJson stays empty.
             process.WaitForExit(20000);
             if (process.HasExited)
                 configJson = readStream.ReadToEnd();
+            else
+                process.Kill();
+            process.Dispose();
 
             // JSON keys are matched to Configuration fields by name. Keys the script does not emit
-            // leave their fields at null or false.
-            config = JsonConvert.DeserializeObject<Configuration>(configJson);
+            // leave their fields at null or false, and empty output leaves them all so.
+            config = JsonConvert.DeserializeObject<Configuration>(configJson) ?? new Configuration();
         }
 
         private static string QuoteArgument(string value)
@@ -96,7 +99,7 @@ namespace AppToolset
             process.StartInfo.UseShellExecute = true;
             process.StartInfo.RedirectStandardOutput = false;
             process.StartInfo.FileName = "mysql.exe";
-            process.StartInfo.Arguments = String.Format("--user={0} --password={1} --default-character-set utf8 {2}", QuoteArgument(config.DBUser), QuoteArgument(config.DBPass), QuoteArgument(config.DBName));
+            process.StartInfo.Arguments = String.Format("--host={3} --user={0} --password={1} --default-character-set utf8 {2}", QuoteArgument(config.DBUser), QuoteArgument(config.DBPass), QuoteArgument(config.DBName), QuoteArgument(config.DBHost));
             process.Start();
         }
 
