@@ -183,10 +183,7 @@ namespace AppToolset
             csBuilder.CharacterSet = "utf8";
             csBuilder.ConvertZeroDateTime = true;
 
-            string csString;
-            csString = csBuilder.ConnectionString;
-
-            using (MySqlConnection conn = new MySqlConnection(csString))
+            using (MySqlConnection conn = new MySqlConnection(csBuilder.ConnectionString))
             {
                 using (MySqlCommand cmd = new MySqlCommand())
                 {
